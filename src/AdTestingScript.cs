@@ -9,6 +9,7 @@ public class AdTestingScript : MonoBehaviour
     /// </summary>
     public const string ID_VIDEO_AD = "YOUR_REWARDED_AD_UNIT_ID";
     public const string ID_INTERSTITIAL_AD = "YOUR_INTERSTITIAL_AD_UNIT_ID";
+    public const string ID_BANNER_AD = "YOUR_BANNER_AD_UNIT_ID";
 
     private void Awake()
     {
@@ -23,12 +24,12 @@ public class AdTestingScript : MonoBehaviour
 
     public void TestPreload_Interstitial()
     {
-
+        Adverts.instance.IsInterstitialAvailable(ID_INTERSTITIAL_AD);
     }
 
     public void TestPreload_Banner()
     {
-
+        Adverts.instance.LoadBanner(ID_BANNER_AD);
     }
 
     public void TestCall_RewardVideo()
@@ -45,6 +46,6 @@ public class AdTestingScript : MonoBehaviour
 
     public void TestCall_Banner()
     {
-
+        Adverts.instance.ShowBannerAdvert(ID_BANNER_AD);
     }
 }

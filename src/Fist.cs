@@ -178,6 +178,7 @@ public class Fist : MonoBehaviour
         {
             Instance._hasWeapon = hasWeapon;
             Instance._Animator.SetBool(_animatorHash_FistAiming, Instance._hasWeapon);
+            FistLaserTrigger.Instance.gameObject.SetActive(hasWeapon);
         }
     }
 
