@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using UnityEngine;
 
 /// <summary>
@@ -29,10 +28,6 @@ public class Loom : MonoBehaviour
         {
             _queue.Add(action);
         }
-
-        // Pool threads wait for the main thread's Initialize; the main thread makes the object itself.
-        if (!Thread.CurrentThread.IsThreadPoolThread)
-            Initialize();
     }
 
     private void Update()

@@ -34,6 +34,7 @@ namespace Firebase.Analytics
         private static bool _collectionEnabled;
 
         public static void SetAnalyticsCollectionEnabled(bool enabled) { _collectionEnabled = enabled; }
+        internal static void Reset() { _collectionEnabled = false; }
 
         public static void LogEvent(string name) => LogEvent(name, new Parameter[0]);
 
@@ -60,6 +61,8 @@ namespace Firebase.RemoteConfig
         private static Dictionary<string, string> _defaults = new Dictionary<string, string>();
         private static Dictionary<string, string> _fetched = new Dictionary<string, string>();
         private static Dictionary<string, string> _active = new Dictionary<string, string>();
+
+        internal static void Reset() { _defaults = new Dictionary<string, string>(); _fetched = _active = new Dictionary<string, string>(); }
 
         public static void SetDefaults(IDictionary<string, object> defaults)
         {

@@ -58,6 +58,8 @@ namespace UnityEngine
             Time.fixedDeltaTime = 0.02f;
             PointerHeld = _heldLastFrame = false;
             GoogleMobileAds.Api.RewardBasedVideoAd.ResetInstance();
+            Firebase.Analytics.FirebaseAnalytics.Reset();
+            Firebase.RemoteConfig.FirebaseRemoteConfig.Reset();
         }
 
         public static void Frame(float realSeconds)

@@ -148,6 +148,7 @@ namespace Galnovia.Ads
 		/// </summary>
 		public void Awake(){
 			_cachedInterstitials = new CachedInterstitials();
+			Loom.Initialize();
 			DontDestroyOnLoad(gameObject);
 		}
 
