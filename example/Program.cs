@@ -58,9 +58,9 @@ public static class Program
                         throw new ArgumentException("unknown command");
                 }
             }
-            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException)
+            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException || e is TargetInvocationException)
             {
-                Console.WriteLine("error: " + line + ": " + e.Message);
+                Console.WriteLine("error: " + line + ": " + (e.InnerException ?? e).Message);
             }
         }
     }

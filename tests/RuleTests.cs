@@ -131,6 +131,22 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void Fist_blocks_projectiles_and_breaks_obstacles()
+    {
+        Play();
+        Enemy owner = SpawnEnemy(true, new Vector3(3, 40));
+        GameObject projectile = Get<GameObject>(owner, "_Projectile");
+        EnemyProjectile shot = UnityEngine.Object.Instantiate(projectile, Fist.FistPosition + new Vector3(0.5f, 0), Quaternion.identity).GetComponent<EnemyProjectile>();
+        shot.SetOwner(owner);
+        Transform obstacle = Tagged("Obstacle").First().transform;
+        obstacle.position = Fist.FistPosition + new Vector3(-0.5f, 0);
+        Run(2 * Frame);
+        Assert.True(shot == null);
+        Assert.True(obstacle == null);
+        Assert.NotNull(Find("BlockParticle(Clone)"));
+    }
+
+    [Fact]
     public void Ranged_enemy_drops_its_weapon_at_its_threshold_and_turns_melee()
     {
         Play();

@@ -104,7 +104,10 @@ namespace GoogleMobileAds.Api
         /// <summary>A new service instance with no handlers; for Host.Reset.</summary>
         internal static void ResetInstance() { Instance._generation++; Instance = new RewardBasedVideoAd(); }
 
-        public event EventHandler<EventArgs> OnAdLoaded, OnAdStarted, OnAdClosed, OnAdLeavingApplication;
+        public event EventHandler<EventArgs> OnAdLoaded, OnAdStarted, OnAdClosed;
+#pragma warning disable CS0067 // nobody clicks a stand-in ad
+        public event EventHandler<EventArgs> OnAdLeavingApplication;
+#pragma warning restore CS0067
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
         public event EventHandler<Reward> OnAdRewarded;
 

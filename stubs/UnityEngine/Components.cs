@@ -190,13 +190,6 @@ namespace UnityEngine
         private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
         public Vector2 mainTextureOffset;
 
-        public Material() { }
-        public Material(Material source)
-        {
-            foreach (var pair in source._colors) _colors[pair.Key] = pair.Value;
-            mainTextureOffset = source.mainTextureOffset;
-        }
-
         public void SetColor(string name, Color value) => _colors[name] = value;
         public Color GetColor(string name) => _colors.TryGetValue(name, out Color c) ? c : Color.white;
     }
@@ -204,15 +197,10 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public Material sharedMaterial;
         [NonSerialized] private Material _material;
 
-        /// <summary>A copy of the shared material for this renderer alone.</summary>
-        public Material material
-        {
-            get => _material ??= sharedMaterial != null ? new Material(sharedMaterial) : new Material();
-            set => _material = value;
-        }
+        /// <summary>A material for this renderer alone.</summary>
+        public Material material => _material ??= new Material();
     }
 
     public class SpriteRenderer : Renderer
@@ -244,7 +232,6 @@ namespace UnityEngine
         public bool isPlaying => _startTime >= 0 && clip != null && (loop || Time.realtimeSinceStartup < _startTime + clip.length);
 
         public void PlayDelayed(float delay) => _startTime = Time.realtimeSinceStartup + delay;
-        public void Stop() => _startTime = -1f;
     }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }

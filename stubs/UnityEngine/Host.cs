@@ -254,7 +254,7 @@ namespace UnityEngine
             for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly) continue;
                     bool stubField = t.Assembly == typeof(Host).Assembly;
                     if (!stubField && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!stub && stubField && t != typeof(Behaviour)) continue;
@@ -401,7 +401,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         /// <summary>The active camera tagged MainCamera.</summary>

@@ -73,7 +73,6 @@ namespace UnityEngine
                 AddComponent(t);
         }
 
-        public GameObject gameObject => this;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool IsAsset => transform.root.gameObject._asset;
@@ -122,10 +121,8 @@ namespace UnityEngine
 
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject.transform;
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
         public bool CompareTag(string t) => _gameObject.CompareTag(t);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
     }
 
     public class Behaviour : Component
@@ -178,7 +175,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => Host.StopCoroutines(c => c._routine == routine);
         public void StopCoroutine(Coroutine routine) => Host.StopCoroutines(c => c == routine);
-        public void StopAllCoroutines() => Host.StopCoroutines(c => c._owner == this);
 
         /// <summary>Calls the named method after the delay in scaled time.</summary>
         public void Invoke(string methodName, float time) => StartCoroutine(InvokeRoutine(methodName, time));
@@ -209,10 +205,8 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent { get => _parent; set => SetParent(value, true); }
+        public Transform parent => _parent;
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => _children.Count;
-        public Transform GetChild(int index) => _children[index];
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
         public Vector3 position
