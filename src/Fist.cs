@@ -169,7 +169,7 @@ public class Fist : MonoBehaviour
     }
 
     /// <summary>
-    /// Only touches the animator when the state changes, so repeated calls with the same value cost
+    /// Only touches the animator and the laser trigger when the state changes, so repeated calls with the same value cost
     /// nothing.
     /// </summary>
     public static void HasWeapon(bool hasWeapon)

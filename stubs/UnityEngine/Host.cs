@@ -165,8 +165,9 @@ namespace UnityEngine
                     Wake(c);
         }
 
+        /// <summary>The object and the children that are active themselves.</summary>
         private static IEnumerable<GameObject> Hierarchy(GameObject go) =>
-            new[] { go }.Concat(go.transform._children.ToList().SelectMany(t => Hierarchy(t.gameObject)));
+            new[] { go }.Concat(go.transform._children.Where(t => t.gameObject._activeSelf).ToList().SelectMany(t => Hierarchy(t.gameObject)));
 
         internal static void Activate(GameObject go)
         {
@@ -239,7 +240,7 @@ namespace UnityEngine
             foreach (var c in source.Components.Where(c => !(c is Transform)))
                 map[c] = copy.AddComponent(c.GetType());
             foreach (var child in from._children)
-                ((GameObject)CloneTree(child.gameObject, map)).transform.SetParent(to, false);
+                CloneTree(child.gameObject, map).transform.SetParent(to, false);
             return copy;
         }
 
