@@ -169,8 +169,8 @@ public class Fist : MonoBehaviour
     }
 
     /// <summary>
-    /// Only touches the animator and the laser trigger when the state changes, so repeated calls with the same value cost
-    /// nothing.
+    /// Only touches the animator and the laser trigger when the state changes, so repeated calls
+    /// with the same value cost nothing.
     /// </summary>
     public static void HasWeapon(bool hasWeapon)
     {
