@@ -32,6 +32,7 @@ public abstract class GameTest : IDisposable
     {
         Application.logMessageReceived -= OnLog;
         Host.Reset();
+        if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
     }
 
     protected static void Run(float seconds)
