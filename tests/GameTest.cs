@@ -94,6 +94,20 @@ public abstract class GameTest : IDisposable
         return UnityEngine.Object.Instantiate(prefab, position, Quaternion.identity).GetComponent<Enemy>();
     }
 
+    /// <summary>The weapon pickup that enemies drop, as a prefab.</summary>
+    protected static GameObject PickupPrefab() =>
+        Get<GameObject>(Get<LevelScriptable[]>(EnemySpawner.Instance, "_LevelScriptables")[0].DefaultEnemyPrefab.GetComponent<Enemy>(), "_WeaponPrefab");
+
+    protected static PlayerWeaponScriptable Pistol() => Get<PlayerWeaponScriptable>(PickupPrefab().GetComponent<Pickup>(), "_PlayerWeaponScriptable");
+
+    /// <summary>A pickup dropped at (2, 0), as an enemy drops it.</summary>
+    protected static Pickup DropPickup()
+    {
+        Pickup pickup = UnityEngine.Object.Instantiate(PickupPrefab(), new Vector3(2, 0), Quaternion.identity).GetComponent<Pickup>();
+        pickup.Land(new Vector3(2, 0), Vector2.zero);
+        return pickup;
+    }
+
     /// <summary>Screen pixels of a world point for the scene_main camera.</summary>
     protected static Vector2 Screen(float x, float y) => new Vector2(540 + 120 * x, 960 + 120 * y);
 

@@ -131,8 +131,7 @@ public class HelperTests : GameTest
     public void Weapon_model_shoots_a_flash_and_a_tracer_from_its_muzzle()
     {
         Play();
-        var pistol = Get<PlayerWeaponScriptable>(Get<GameObject>(SpawnEnemy(false, new Vector3(3, 40)), "_WeaponPrefab").GetComponent<Pickup>(), "_PlayerWeaponScriptable");
-        Player.SetWeapon(pistol, 3);
+        Player.SetWeapon(Pistol(), 3);
         Player.ShootInto(new Vector3(0, 5));
         Assert.NotNull(Find("MuzzleFlash(Clone)"));
         Transform tracer = Find("PistolTracer(Clone)").transform;

@@ -180,9 +180,7 @@ public class JobTests : GameTest
     public void Job08_A_dropped_weapon_is_collected_and_shoots_enemies_in_the_laser()
     {
         Play();
-        GameObject prefab = Get<GameObject>(SpawnEnemy(false, new Vector3(3, 20)), "_WeaponPrefab");
-        Pickup pickup = UnityEngine.Object.Instantiate(prefab, new Vector3(2, 0), Quaternion.identity).GetComponent<Pickup>();
-        pickup.Land(new Vector3(2, 0), Vector2.zero);
+        Pickup pickup = DropPickup();
         Assert.Equal(Find("Obstacles").transform, pickup.transform.parent);
         Run(1.5f);
         Assert.Equal(Vector2.zero, pickup.GetComponent<Rigidbody2D>().velocity);

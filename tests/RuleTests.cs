@@ -160,9 +160,6 @@ public class RuleTests : GameTest
         Assert.NotNull(Get<System.Collections.IEnumerator>(enemy, "_damageBlinkingCoroutine"));
     }
 
-    private static PlayerWeaponScriptable Pistol() =>
-        Get<PlayerWeaponScriptable>(Get<GameObject>(SpawnEnemy(false, new Vector3(3, 40)), "_WeaponPrefab").GetComponent<Pickup>(), "_PlayerWeaponScriptable");
-
     [Fact]
     public void Player_counts_ammo_down_and_throws_the_weapon_out_at_zero()
     {
@@ -191,9 +188,7 @@ public class RuleTests : GameTest
     public void Pickup_is_collected_once_and_only_after_landing()
     {
         Play();
-        GameObject prefab = Get<GameObject>(SpawnEnemy(false, new Vector3(3, 40)), "_WeaponPrefab");
-        Pickup pickup = UnityEngine.Object.Instantiate(prefab, new Vector3(2, 0), Quaternion.identity).GetComponent<Pickup>();
-        pickup.Land(new Vector3(2, 0), Vector2.zero);
+        Pickup pickup = DropPickup();
         pickup.HitByFist(Fist.Instance);
         Assert.True(pickup.GetComponent<CircleCollider2D>().enabled);
 

@@ -89,7 +89,7 @@ namespace UnityEngine
                 _scheduled.Remove(s);
                 s.action();
             }
-            foreach (var b in Running<MonoBehaviour>().Where(b => !b._started))
+            foreach (var b in Running<MonoBehaviour>())
             {
                 if (b._started || !RunsNow(b)) continue;
                 b._started = true;
