@@ -63,6 +63,8 @@ public static class Program
                 Console.WriteLine("error: " + line + ": " + (e.InnerException ?? e).Message);
             }
         }
+        // The input has ended, so the application quits; Unity writes PlayerPrefs to disk at quit.
+        PlayerPrefs.Save();
     }
 
     private static float Number(string word) => float.Parse(word, CultureInfo.InvariantCulture);
