@@ -61,9 +61,8 @@ public class FirstLoadingScreen : MonoBehaviour
                 _changeTextTimer -= _ChangeTextTime;
 
                 _changeTextCount += 1;
-                // Text moves forward one step per interval with no wrap; the strings array must
-                // cover the whole load time.
-                _LoadingProgressText.text = _LoadingProgressTextStrings[_changeTextCount];
+                // Text moves forward one step per interval and starts over after the last string.
+                _LoadingProgressText.text = _LoadingProgressTextStrings[_changeTextCount % _LoadingProgressTextStrings.Length];
             }
         }
     }

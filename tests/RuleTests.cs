@@ -77,6 +77,20 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void Loading_text_starts_over_when_the_load_outlasts_its_strings()
+    {
+        Host.LoadScene("scene_loading");
+        RunUntil(() => Find("LoadingText") != null);
+        var texts = new List<string>();
+        for (int i = 0; i < 5; i++)
+        {
+            Host.Frame(0.4f);
+            texts.Add(Text("LoadingText"));
+        }
+        Assert.Equal(new[] { "Loading.", "Loading..", "Loading...", "Loading", "Loading." }, texts);
+    }
+
+    [Fact]
     public void Audio_setting_is_loaded_before_the_manager_wakes_and_saved_to_disk()
     {
         PlayerPrefs.SetInt("AudioManager.SoundOn", 0);
