@@ -152,7 +152,7 @@ public class GameLogic : MonoBehaviour
     /// </summary>
     public static void SaveData()
     {
-        FileStream file = File.Create(Application.persistentDataPath + DATA_LOCATION);
+        using FileStream file = File.Create(Application.persistentDataPath + DATA_LOCATION);
         BinaryWriter writer = new BinaryWriter(file);
         PlayerData data = Instance._persistentData;
         writer.Write(DATA_FORMAT_MARKER);
