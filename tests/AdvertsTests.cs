@@ -25,11 +25,33 @@ public class AdvertsTests : GameTest
 
         _calls.Clear();
         ShowInterstitial();
+        ShowInterstitial();
+        Run(1.2f);
+        Assert.Equal(new[] { "failed", "opened", "finished" }, _calls);
+
+        // The reload at the close is still pending; each failed show reloads a fresh ad until the
+        // fourth failure in a row.
         Application.internetReachability = NetworkReachability.NotReachable;
-        Run(4f);
-        Assert.Equal(new[] { "opened", "finished" }, _calls);
-        Assert.Equal(1 + 1 + 1 + 3, Loads("interstitial"));
+        for (int i = 0; i < 5; i++)
+            ShowInterstitial();
+        Assert.Equal(1 + 1 + 1 + 2, Loads("interstitial"));
         Assert.Contains(Logs, l => l.StartsWith("------------ OnInterstitialFailed too many fails: 4"));
+    }
+
+    [Fact]
+    public void Failed_reload_destroys_the_failed_interstitial_and_not_the_one_being_shown()
+    {
+        Adverts.instance.IsInterstitialAvailable(Id);
+        Adverts.instance.IsInterstitialAvailable("other");
+        Run(0.6f);
+        ShowInterstitial();
+        Run(0.6f);
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Run(0.5f);
+        Logs.Clear();
+        Adverts.instance.ShowInterstitial("other", null, () => { }, null);
+        Run(0.6f);
+        Assert.Contains("[Ads] interstitial opened", Logs);
     }
 
     [Fact]
@@ -54,8 +76,9 @@ public class AdvertsTests : GameTest
         Run(0.6f);
         Assert.Equal(1, Loads("rewarded"));
         ShowRewarded();
-        Run(1.2f);
-        Assert.Equal(new[] { "loaded", "complete", "closed" }, _calls);
+        ShowRewarded();
+        Run(1.7f);
+        Assert.Equal(new[] { "loaded", "failed", "complete", "closed" }, _calls);
         Assert.Equal(2, Loads("rewarded"));
     }
 
@@ -65,9 +88,9 @@ public class AdvertsTests : GameTest
         Adverts.instance.PreloadRewarded(Id);
         ShowRewarded();
         Assert.Contains("[Ads] Show rewarded ad - already preloading", Logs);
-        Run(1.6f);
+        Run(2.1f);
         Assert.Equal(1, Logs.Count(l => l == "[Ads] showing rewarded ad"));
-        Assert.Equal(new[] { "complete", "closed" }, _calls.Where(c => c != "loaded"));
+        Assert.Equal(new[] { "loaded", "complete", "closed" }, _calls);
     }
 
     [Fact]
@@ -100,7 +123,7 @@ public class AdvertsTests : GameTest
     [Fact]
     public void Banner_loads_hidden_shows_hides_and_is_dropped_when_it_fails()
     {
-        Adverts.instance.ShowBannerAdvert(Id);
+        Adverts.instance.LoadBanner(Id);
         Run(0.6f);
         Assert.True(Adverts.instance.IsBannerLoaded());
         Assert.DoesNotContain("[Ads] banner shown", Logs);
@@ -110,10 +133,17 @@ public class AdvertsTests : GameTest
         Assert.Equal("[Ads] banner hidden", Logs.Last());
 
         Host.Reset();
+        Logs.Clear();
         Application.internetReachability = NetworkReachability.NotReachable;
-        Adverts.instance.LoadBanner(Id);
+        Adverts.instance.ShowBannerAdvert(Id);
         Run(0.6f);
         Assert.False(Adverts.instance.IsBannerLoaded());
         Assert.Contains("[Ads] banner destroyed", Logs);
+
+        // A show asked before the banner has loaded shows it once it loads.
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Adverts.instance.ShowBannerAdvert(Id);
+        Run(0.6f);
+        Assert.Equal(1, Logs.Count(l => l == "[Ads] banner shown"));
     }
 }

@@ -1,8 +1,8 @@
 // Stand-in for the Google Mobile Ads SDK (GoogleMobileAds.Api): no ads are fetched or shown. A load
 // answers after MobileAds.ResponseSeconds of real time: it fails when
 // Application.internetReachability is NotReachable and succeeds otherwise. Showing a loaded
-// interstitial opens it and then closes it; showing a loaded rewarded ad starts it, rewards and
-// closes it. Each prints a line of what it does.
+// interstitial opens it and then closes it; showing a loaded rewarded ad starts it, rewards it and,
+// one response time later, closes it. Each prints a line of what it does.
 using System;
 using UnityEngine;
 
@@ -129,9 +129,14 @@ namespace GoogleMobileAds.Api
                 () => { Debug.Log("[Ads] rewarded ad started"); OnAdStarted?.Invoke(this, EventArgs.Empty); },
                 () =>
                 {
-                    Debug.Log("[Ads] rewarded ad rewarded and closed");
+                    Debug.Log("[Ads] rewarded ad rewarded");
                     OnAdRewarded?.Invoke(this, new Reward());
-                    OnAdClosed?.Invoke(this, EventArgs.Empty);
+                    Host.Schedule(MobileAds.ResponseSeconds, () =>
+                    {
+                        if (generation != _generation) return;
+                        Debug.Log("[Ads] rewarded ad closed");
+                        OnAdClosed?.Invoke(this, EventArgs.Empty);
+                    });
                 });
         }
     }

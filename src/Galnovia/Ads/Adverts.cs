@@ -52,8 +52,8 @@ namespace Galnovia.Ads
 		Coroutine _interstitialTimeoutCoroutine = null;
 
 		/// <summary>
-		/// Callbacks for the interstitial being shown now. They are replaced on every
-		/// ShowInterstitial call and cleared by ClearInterstitial.
+		/// Callbacks for the interstitial being shown now. They are replaced by each ShowInterstitial
+		/// call made while no ad is displayed, and cleared by ClearInterstitial.
 		/// </summary>
 		System.Action _onInterstitialFinished;
 		System.Action _onInterstitialFailed;
@@ -159,19 +159,21 @@ namespace Galnovia.Ads
 		/// </summary>
 		public void ShowInterstitial(string adUnitID, System.Action onFinished, System.Action onFailed, System.Action onOpened) {
 
+			// The displayed ad keeps its callbacks and its slot; only this request fails.
+			if (_adDisplayed){
+				DDebug.LogWarning("Interstitial failed because:\nInterstitial ads cant be displayed now. Another ad is currently displayed", DEBUG_LOG_TAG);
+				if (onFailed != null)
+					Loom.QueueOnMainThread(onFailed);
+				return;
+			}
 			
-			// Callbacks are stored before the checks below, so an early failure still reaches
+			// Callbacks are stored before the check below, so an early failure still reaches
 			// onFailed.
 			_onInterstitialFinished = onFinished;
 			_onInterstitialFailed = onFailed;
 			_onInterstitialOpened = onOpened;
 			
 			_interstitialAd = GetInterstitial(adUnitID);
-			
-			if (_adDisplayed){
-				ShowInterstitialFailed("Interstitial ads cant be displayed now. Another ad is currently displayed", _interstitialAd);
-				return;
-			}
 			
 			if (!_interstitialAd.IsLoaded()){
 				ShowInterstitialFailed("Failed to show interstitial as its not loaded yet", _interstitialAd);
@@ -382,17 +384,22 @@ namespace Galnovia.Ads
 
 		
 		/// <summary>
-		/// The ID is read before NullInterstitial, because removing the ad drops its ID from the
-		/// cache.
+		/// The ID and failure count are read before NullInterstitial, because removing the ad drops
+		/// its entry from the cache; the fresh ad keeps the count.
 		/// </summary>
 		void PreloadFreshInterstitial(InterstitialAd interstitial){
 			DDebug.LogError("------------ PreloadFreshInterstitial\n"+System.Environment.StackTrace, string.Empty);
 
 			string id = _cachedInterstitials.GetIDOf(interstitial);
+			int numFailedLoads = _cachedInterstitials.GetNumFailedLoads(interstitial);
 			
+			InterstitialAd current = _interstitialAd;
+			_interstitialAd = interstitial;
 			NullInterstitial();
+			if (current != interstitial)
+				_interstitialAd = current;
 
-			LoadInterstitial(id);
+			_cachedInterstitials.SetNumFailedLoads(LoadInterstitial(id), numFailedLoads);
 		}
 
 
@@ -425,6 +432,14 @@ namespace Galnovia.Ads
 
 		public void ShowRewarded(string unitID, System.Action onComplete, System.Action onClosed, System.Action onFailed, System.Action onLoaded, System.Action onOpened = null)
 		{
+			// The displayed ad keeps its callbacks and handlers; only this request fails.
+			if (_adDisplayed){
+				DDebug.Log("Show rewarded ad already displayed", DEBUG_LOG_TAG);
+				if (onFailed != null)
+					Loom.QueueOnMainThread(onFailed);
+				return;
+			}
+			
 			_onRewardedComplete 	= onComplete;
 			_onRewardedClosed 		= onClosed;
 			_onRewardedFailed 		= onFailed;
@@ -451,14 +466,6 @@ namespace Galnovia.Ads
 				
 				_rewardedEventsAdded = true;
 				
-			}
-			
-			// The failure path calls ClearRewarded, which resets _adDisplayed to false while the
-			// other ad is still open.
-			if (_adDisplayed){
-				DDebug.Log("Show rewarded ad already displayed", DEBUG_LOG_TAG);
-				ShowRewardedFailed("Rewarded ads cant be displayed now. Another ad is currently displayed", _rewardedAd);
-				return;
 			}
 			
 			if (Application.internetReachability == NetworkReachability.NotReachable){
@@ -662,7 +669,8 @@ namespace Galnovia.Ads
 			if (_displayAdAfterPreloading){
 				DDebug.Log("Play after preloading", DEBUG_LOG_TAG);
 				_displayAdAfterPreloading = false;
-				OnRewardedLoaded(sender, args);
+				if (!_rewardedEventsAdded)
+					OnRewardedLoaded(sender, args);
 			} else {
 				_isRewardedPreloading = false;
 				_isRewardedLoaded = true;
@@ -744,7 +752,8 @@ namespace Galnovia.Ads
 		}
 		
 		/// <summary>
-		/// Completion and the next preload are both queued to the main thread.
+		/// Completion is queued to the main thread. The next preload is queued here only if the ad
+		/// has already closed; while it is open, OnRewardedClosed preloads once its handler has run.
 		/// </summary>
 		void OnRewardedFinished(object sender, Reward e)
 		{
@@ -755,7 +764,8 @@ namespace Galnovia.Ads
 			} else {
 				ClearRewarded();
 			}
-			Loom.QueueOnMainThread(PreloadRewardedWithCachedID);
+			if (_rewardedAd == null)
+				Loom.QueueOnMainThread(PreloadRewardedWithCachedID);
 		}
 
 		/// <summary>
@@ -846,6 +856,7 @@ namespace Galnovia.Ads
 					_bannerView = new BannerView(unitID, GoogleMobileAds.Api.AdSize.Banner, GoogleMobileAds.Api.AdPosition.Top);
 				_bannerView.OnAdLoaded += HandleBannerLoaded;
 				_bannerView.OnAdFailedToLoad += HandleBannerFailedToLoad;
+				_bannerEventsAdded = true;
 				_bannerView.LoadAd(CreateAdRequest());
 				// Kept hidden while loading; HandleBannerLoaded shows it only if ShowBannerAdvert
 				// has run since.
@@ -853,7 +864,6 @@ namespace Galnovia.Ads
 				_bannerHidden = true;
 				_bannerLoading = true;
 
-				// _bannerEventsAdded is never set, so this attaches the handlers a second time.
 				if (!_bannerEventsAdded){
 					_bannerView.OnAdLoaded += HandleBannerLoaded;
 					_bannerView.OnAdFailedToLoad += HandleBannerFailedToLoad;
@@ -881,6 +891,7 @@ namespace Galnovia.Ads
 		public void HandleBannerFailedToLoad(object sender, AdFailedToLoadEventArgs args){
 			_bannerLoading = false;
 			_bannerLoaded = false;
+			_bannerHidden = true;
 			if (_bannerView != null){
 				_bannerView.OnAdLoaded -= HandleBannerLoaded;
 				_bannerView.OnAdFailedToLoad -= HandleBannerFailedToLoad;
@@ -892,15 +903,12 @@ namespace Galnovia.Ads
 		
 		public void ShowBannerAdvert(string unitID){
 			
-			if (_bannerView == null) {
+			if (_bannerView == null)
 				LoadBanner(unitID);
-				return;
-			}
 			
-			if (_bannerLoaded){
+			_bannerHidden = false;
+			if (_bannerLoaded)
 				_bannerView.Show();
-				_bannerHidden = false;
-			}
 		}
 		
 		
@@ -1019,9 +1027,14 @@ namespace Galnovia.Ads
 
 
 			public void ResetNumFailedLoads(InterstitialAd forAd){
+				SetNumFailedLoads(forAd, 0);
+			}
+
+
+			public void SetNumFailedLoads(InterstitialAd forAd, int value){
 				int index = _interstitials.IndexOf(forAd);
 				if (index > -1){
-					_numFailedLoads[index] = 0;
+					_numFailedLoads[index] = value;
 				}
 			}
 
