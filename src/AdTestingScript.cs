@@ -36,12 +36,12 @@ public class AdTestingScript : MonoBehaviour
     {
         // Callbacks are given in order complete, closed, failed, loaded; the last argument is
         // null.
-        Adverts.instance.ShowRewarded(ID_VIDEO_AD, (() => { DDebug.LogError("Rewarded complete"); }), (() => { DDebug.LogError("Rewarded closed"); }), (() => { DDebug.LogError("Rewarded failed"); }), (() => { DDebug.LogError("Rewarded loaded"); }), null);
+        Adverts.instance.ShowRewarded(ID_VIDEO_AD, () => { DDebug.LogError("Rewarded complete"); }, () => { DDebug.LogError("Rewarded closed"); }, () => { DDebug.LogError("Rewarded failed"); }, () => { DDebug.LogError("Rewarded loaded"); }, null);
     }
 
     public void TestCall_Interstitial()
     {
-        Adverts.instance.ShowInterstitial(ID_INTERSTITIAL_AD, (() => { DDebug.LogError("Interstitial finished"); }), (() => { DDebug.LogError("Interstitial failed"); }), (() => { DDebug.LogError("Interstitial opened"); }));
+        Adverts.instance.ShowInterstitial(ID_INTERSTITIAL_AD, () => { DDebug.LogError("Interstitial finished"); }, () => { DDebug.LogError("Interstitial failed"); }, () => { DDebug.LogError("Interstitial opened"); });
     }
 
     public void TestCall_Banner()

@@ -141,7 +141,7 @@ public class Enemy : MonoBehaviour
                 // not shoot at once.
                 if (_shootCooldown <= 0)
                 {
-                    GameObject muzzleFlash = Instantiate(_MuzzleFlash, _ProjectileSpawnPoint.position,Quaternion.identity);
+                    Instantiate(_MuzzleFlash, _ProjectileSpawnPoint.position,Quaternion.identity);
                     // Rotates so the projectile's up axis points at the player, because
                     // EnemyProjectile moves along transform.up.
                     GameObject proj = Instantiate(_Projectile, _ProjectileSpawnPoint.position, Quaternion.LookRotation(Vector3.forward, Player.PlayerPosition - transform.position));
@@ -200,8 +200,8 @@ public class Enemy : MonoBehaviour
                 }
             }
 
-            GameObject deathExplosion = Instantiate(_FistHitEnemyParticle, transform.position, Quaternion.identity);
-            deathExplosion.transform.Rotate(0,0,(float)(UnityEngine.Random.Range(0, 360)));
+            GameObject hitParticle = Instantiate(_FistHitEnemyParticle, transform.position, Quaternion.identity);
+            hitParticle.transform.Rotate(0,0,UnityEngine.Random.Range(0, 360));
 
             // Death is checked after the weapon drop, so a killing blow still spawns the pickup.
             if (_hp <= 0)
@@ -406,8 +406,8 @@ public class Enemy : MonoBehaviour
             }
         }
 
-        GameObject deathExplosion = Instantiate(_BulletHitEnemyParticle, transform.position, Quaternion.identity);
-        deathExplosion.transform.Rotate(0, 0, (float)UnityEngine.Random.Range(0, 360));
+        GameObject hitParticle = Instantiate(_BulletHitEnemyParticle, transform.position, Quaternion.identity);
+        hitParticle.transform.Rotate(0, 0, UnityEngine.Random.Range(0, 360));
 
         // The corpse from a shot gets no knockback velocity.
         if (_hp <= 0)

@@ -68,7 +68,7 @@ public class InGameUI : MonoBehaviour
             SetAmmo(0);
             
             Instance._killedEnemiesCount = 0;
-            Instance._KillsText.text = ("0");
+            Instance._KillsText.text = "0";
             Instance._PlayButton.SetActive(true);
             Instance.TurnOffBeforePlaying(false);
             InGameUI.SecondChancePauseTimer(false);
@@ -110,7 +110,7 @@ public class InGameUI : MonoBehaviour
     {
         SetAmmo(0);
         Instance._killedEnemiesCount = 0;
-        Instance._KillsText.text = ("0");
+        Instance._KillsText.text = "0";
         Instance._highscoreBeaten = false;
         Instance._PlayButton.SetActive(true);
         Instance.TurnOffBeforePlaying(false);
@@ -155,7 +155,6 @@ public class InGameUI : MonoBehaviour
         if (_BulletsCanvasGroup.alpha > 0)
         {
             float startAlpha = _BulletsCanvasGroup.alpha;
-            float alphaDiff = _BulletsCanvasGroup.alpha;
 
             _BulletsCanvasGroup.interactable = false;
             _BulletsCanvasGroup.blocksRaycasts = true;
