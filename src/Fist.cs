@@ -150,10 +150,9 @@ public class Fist : MonoBehaviour
             else if (collision.collider.CompareTag("Projectile"))
             {
                 EnemyProjectile blockedProjectile = collision.collider.GetComponent<EnemyProjectile>();
-                // A world position used as a direction target: the particle turns from the fist
-                // toward the projectile's owner.
-                Vector3 direction = blockedProjectile.Owner.transform.position;
-                Instantiate(Instance._EnemyBlockProjectileParticle, transform.position, Quaternion.LookRotation(Vector3.forward, direction - Instance.transform.position));
+                // The particle turns from the fist toward the projectile's owner.
+                Vector3 ownerPosition = blockedProjectile.Owner.transform.position;
+                Instantiate(Instance._EnemyBlockProjectileParticle, transform.position, Quaternion.LookRotation(Vector3.forward, ownerPosition - Instance.transform.position));
                 blockedProjectile.HitByFist(this);
             }
             else if (collision.collider.CompareTag("Obstacle"))

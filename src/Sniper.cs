@@ -50,9 +50,9 @@ public class Sniper : MonoBehaviour
         // Sniper pivots on the player, with the distance child pushed out along local y.
         transform.position = Player.PlayerPosition;
 
-        Vector3 h = _DistanceTransform.localPosition;
-        h.y = _Distance;
-        _DistanceTransform.localPosition = h;
+        Vector3 position = _DistanceTransform.localPosition;
+        position.y = _Distance;
+        _DistanceTransform.localPosition = position;
 
         _SniperLaser.SetActive(false);
     }
@@ -115,8 +115,8 @@ public class Sniper : MonoBehaviour
             {
                 // The death is delayed by the projectile's fly time so the kill lands when the
                 // bullet visibly arrives.
-                float actualTime = Instantiate(_SniperProjectile, _SniperLaser.transform.position, Quaternion.LookRotation(Vector3.forward, Player.PlayerPosition - _SniperLaser.transform.position)).GetComponent<VisualProjectile>().SetTarget(Player.PlayerPosition);
-                Player.KillMeStatic("Sniper shot", actualTime);
+                float flyTime = Instantiate(_SniperProjectile, _SniperLaser.transform.position, Quaternion.LookRotation(Vector3.forward, Player.PlayerPosition - _SniperLaser.transform.position)).GetComponent<VisualProjectile>().SetTarget(Player.PlayerPosition);
+                Player.KillMeStatic("Sniper shot", flyTime);
             }
             else if (hitInfo.collider.CompareTag("Fist"))
             {

@@ -308,16 +308,16 @@ namespace Galnovia.Ads
 			// count failures for, so the current one is torn down instead.
 			if (sender != null){
 
-				InterstitialAd failedAds = sender as InterstitialAd;
+				InterstitialAd failedAd = sender as InterstitialAd;
 				
-				_cachedInterstitials.IncrementNumFailedLoads(failedAds);
+				_cachedInterstitials.IncrementNumFailedLoads(failedAd);
 
 				// With the limit of 3, counts 1 to 3 trigger a fresh reload and the 4th failure
 				// stops retrying.
-				if (_cachedInterstitials.GetNumFailedLoads(failedAds) <= INTERSTITIAL_MAX_LOAD_ON_FAIL){
-					PreloadFreshInterstitial(failedAds);
+				if (_cachedInterstitials.GetNumFailedLoads(failedAd) <= INTERSTITIAL_MAX_LOAD_ON_FAIL){
+					PreloadFreshInterstitial(failedAd);
 				} else {
-					DDebug.LogError("------------ OnInterstitialFailed too many fails: "+_cachedInterstitials.GetNumFailedLoads(failedAds), string.Empty);
+					DDebug.LogError("------------ OnInterstitialFailed too many fails: "+_cachedInterstitials.GetNumFailedLoads(failedAd), string.Empty);
 				}
 
 			} else {
@@ -356,9 +356,8 @@ namespace Galnovia.Ads
 			}
 
 			if (sender != null){
-				InterstitialAd closedAds = sender as InterstitialAd;
 				// The closed ad is reloaded straight away so it is ready for the next show.
-				LoadInterstitial(closedAds);
+				LoadInterstitial(sender as InterstitialAd);
 			} else {
 				ExterminateInterstitial();
 			}
@@ -421,9 +420,9 @@ namespace Galnovia.Ads
 		/// </summary>
 		void ExterminateInterstitial(){
 			DDebug.LogError("------------ ExterminateInterstitial\n"+System.Environment.StackTrace, string.Empty);
-			InterstitialAd failedAds = _interstitialAd;
+			InterstitialAd failedAd = _interstitialAd;
 			ClearInterstitial();
-			_interstitialAd = failedAds;
+			_interstitialAd = failedAd;
 			NullInterstitial();
 		}
 
