@@ -20,10 +20,10 @@ public class EnemySpawner : MonoBehaviour
     IEnumerator _sniperDelayCoroutine;
     IEnumerator _levelUpCoroutine;
 
-/// <summary>
-/// Indices past the end clamp to the last level, so the last level stays in force.
-/// </summary>
-public static LevelScriptable LevelScriptables(int index)
+    /// <summary>
+    /// Indices past the end clamp to the last level, so the last level stays in force.
+    /// </summary>
+    public static LevelScriptable LevelScriptables(int index)
     {
         if (index >= Instance._LevelScriptables.Length)
             return Instance._LevelScriptables[Instance._LevelScriptables.Length - 1];
