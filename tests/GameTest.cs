@@ -14,6 +14,9 @@ public abstract class GameTest : IDisposable
     protected readonly List<string> Logs = new List<string>();
     protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
+    /// <summary>The runner holds pool threads; on a two-core machine Firebase's continuations would wait for the pool to grow.</summary>
+    static GameTest() => ThreadPool.SetMinThreads(16, 16);
+
     protected GameTest()
     {
         Host.Reset();
